@@ -9,7 +9,6 @@
  */
 using System;
 using System.Reflection;
-using Il2CppContent.Scripts.Capture;
 using Il2CppContent.Scripts.Instances.Entities.Allies.Players;
 using Il2CppContent.Scripts.IngameCanvas.Players;
 using Il2CppContent.Scripts.Movement;
