@@ -17,7 +17,7 @@ for (var second = 1; second <= 6; second++)
 
     var camera = host.Scene.Camera;
     Console.WriteLine($"t = {second} s : première personne {(FirstPersonMod.Camera.IsActive ? "active" : "inactive")}, "
-        + $"caméra {camera.transform.position}, regard {camera.transform.forward}, champ {camera.fieldOfView:0}°");
+        + $"caméra {camera.transform.position}, rotation {camera.transform.rotation}, champ {camera.fieldOfView:0}°");
     foreach (var drawn in GUI.Drawn)
         Console.WriteLine($"  {drawn.Kind} {drawn.Text} {drawn.Rect} {drawn.Color}");
 }

@@ -5,6 +5,8 @@
  * section of UserData/MelonPreferences.cfg under the working directory. The file is never written.
  */
 using System.Globalization;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace MelonLoader
 {
@@ -40,7 +42,11 @@ namespace MelonLoader
 
     public static class MelonLogger
     {
-        public static void Warning(string message) => Console.WriteLine($"[WARNING] {message}");
+        /// <summary>A warning under the name of the mod that calls.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void Warning(string message)
+            => new Instance(Assembly.GetCallingAssembly().GetCustomAttribute<MelonInfoAttribute>()?.Name ?? "MelonLoader")
+                .Warning(message);
 
         public sealed class Instance
         {

@@ -261,6 +261,8 @@ namespace UnityEngine
             Vector3 t = Vector3.Cross(axis, v) * 2f;
             return v + t * q.w + Vector3.Cross(axis, t);
         }
+
+        public override string ToString() => $"({x:0.00}, {y:0.00}, {z:0.00}, {w:0.00})";
     }
 
     public static class Mathf

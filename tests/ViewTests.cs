@@ -70,6 +70,41 @@ public class ViewTests
     }
 
     [Fact]
+    public void Job6_the_watchdog_gives_the_view_back_when_the_camera_patch_stops()
+    {
+        using var run = new Run();
+        run.Seconds(3.1f);
+        for (var frame = 0; frame < 6; frame++)
+        {
+            Time.frameCount++;
+            run.Host.Mod.OnUpdate();
+        }
+        Assert.False(FirstPersonMod.Camera.IsActive);
+        Assert.Equal(40f, run.Scene.Camera.fieldOfView);
+    }
+
+    [Fact]
+    public void After_an_evolution_the_eye_is_measured_again_and_the_new_model_hidden()
+    {
+        using var run = new Run();
+        run.Seconds(3.1f);
+        run.Scene.Player.IsEvolving = true;
+        run.Host.Step();
+
+        // The new model has no head bone: the eye is estimated a little below its top.
+        run.Scene.Mesh.bones = [];
+        run.Scene.Mesh.bounds = new Bounds(new Vector3(2f, 1f, 3f), new Vector3(1f, 2f, 1f));
+        var horn = new GameObject("Horn").AddComponent<SkinnedMeshRenderer>();
+        horn.transform.parent = run.Scene.Mesh.transform;
+        run.Scene.Player.IsEvolving = false;
+        run.Host.Step();
+
+        Assert.Equal(2f - 0.2f, run.View.position.y, 3);
+        Assert.True(horn.forceRenderingOff);
+        Assert.True(run.Scene.Mesh.forceRenderingOff);
+    }
+
+    [Fact]
     public void Job7_the_mouse_turns_the_view_and_the_cursor_follows_the_pause()
     {
         using (var run = new Run("Enabled = true\nSmoothTransition = false\nMouseSensitivity = 2\n"))
