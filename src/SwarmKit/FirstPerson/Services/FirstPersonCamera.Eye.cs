@@ -33,19 +33,21 @@ namespace SwarmKit.FirstPerson.Services
             }
             if (float.IsNaN(_eyeAboveFeet))
             {
-                _eyeAboveFeet = HeadAboveFeet(player, feet);
+                SkinnedMeshRenderer mesh = player.GetComponentInChildren<SkinnedMeshRenderer>();
+                _eyeAboveFeet = HeadAboveFeet(mesh, feet);
+                if (float.IsNaN(_eyeAboveFeet))
+                {
+                    return feet + EstimatedEyeAboveFeet(mesh, player, feet) + EyeOffset;
+                }
             }
-
-            float eye = float.IsNaN(_eyeAboveFeet) ? EstimatedEyeAboveFeet(player, feet) : _eyeAboveFeet;
-            return feet + eye + EyeOffset;
+            return feet + _eyeAboveFeet + EyeOffset;
         }
 
         /// <summary>
         /// Height of the head bone above the feet, or NaN when the mesh has no bone named head.
         /// </summary>
-        private static float HeadAboveFeet(Player player, float feet)
+        private static float HeadAboveFeet(SkinnedMeshRenderer mesh, float feet)
         {
-            SkinnedMeshRenderer mesh = player.GetComponentInChildren<SkinnedMeshRenderer>();
             if (mesh == null)
             {
                 return float.NaN;
@@ -64,9 +66,8 @@ namespace SwarmKit.FirstPerson.Services
         /// <summary>
         /// A little below the top of the mesh, or the Normalized height without a mesh.
         /// </summary>
-        private static float EstimatedEyeAboveFeet(Player player, float feet)
+        private static float EstimatedEyeAboveFeet(SkinnedMeshRenderer mesh, Player player, float feet)
         {
-            SkinnedMeshRenderer mesh = player.GetComponentInChildren<SkinnedMeshRenderer>();
             if (mesh == null)
             {
                 return player.ScaledMidPosition.y + NormalizedEyeHeight - feet;
