@@ -65,8 +65,8 @@ namespace SwarmKit.FirstPerson.Services
         private IntPtr _hiddenInstance;
         private bool _wasEvolving;
         /// <summary>
-        /// Smoothed look rotation that Pose slerps toward Look.Rotation. Restore and Invalidate
-        /// reset it to identity.
+        /// Smoothed look rotation that Pose slerps toward Look.Rotation. Engage sets it to the
+        /// aligned look; Restore and Invalidate reset it to identity.
         /// </summary>
         private Quaternion _currentRotation = Quaternion.identity;
         /// <summary>
@@ -391,6 +391,8 @@ namespace SwarmKit.FirstPerson.Services
                 look = camera.transform.up;
             }
             Look.AlignTo(look);
+            // Smoothing starts from the aligned look, not from a fixed world direction.
+            _currentRotation = Look.Rotation;
             // Unscaled time keeps the transition running whatever the game's time scale is.
             _transitionStartedAt = Time.unscaledTime;
         }
