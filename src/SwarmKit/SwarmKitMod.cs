@@ -66,7 +66,8 @@ public abstract class SwarmKitMod : MelonMod
         if (dead && !_dead) OnPlayerDied(player);
         _dead = dead;
 
-        bool running = Game.IsRunning;
+        // Game.IsRunning's rule, on the player read above, so the scene is searched once a frame.
+        bool running = player != null;
         if (_running && !running) OnRunEnded();
         _running = running;
 
