@@ -210,14 +210,13 @@ namespace SwarmKit.FirstPerson.Services
                 return "vue non demandée, ou partie terminée";
             }
 
-            int frame = Time.frameCount;
             if (_lastApplyFrame < 0)
             {
                 return "le postfixe caméra n'a jamais été appelé";
             }
 
             // Same 5-frame threshold that Watchdog uses.
-            if (frame - _lastApplyFrame > 5)
+            if (Time.frameCount - _lastApplyFrame > 5)
             {
                 return "postfixe caméra à l'arrêt (hors partie)";
             }
