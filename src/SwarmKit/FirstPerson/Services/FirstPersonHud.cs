@@ -272,14 +272,13 @@ namespace SwarmKit.FirstPerson.Services
             {
                 _recharging = false;
             }
-            bool charging = _recharging;
             // Example: a 2 s cooldown at 0.5 s in gives a fill of 0.25. A zero cooldown leaves the
             // fill at 0.
-            float charge = charging && behaviour.DashCooldown > 0f
+            float charge = _recharging && behaviour.DashCooldown > 0f
                 ? Mathf.Clamp01((Time.time - _rechargeStart) / behaviour.DashCooldown)
                 : 0f;
 
-            if (charging)
+            if (_recharging)
             {
                 DrawBar(bar, charge, Recharge);
             }
@@ -317,7 +316,7 @@ namespace SwarmKit.FirstPerson.Services
 
                 // Icon i is lit only when at least i + 2 dashes are left and no recharge is
                 // running. Example: max 3 with 2 left lights icon 0 and dims icon 1.
-                bool unavailable = charging || available < index + 2;
+                bool unavailable = _recharging || available < index + 2;
                 Color color = image.color;
                 if (unavailable)
                 {
