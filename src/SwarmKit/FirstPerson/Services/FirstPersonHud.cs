@@ -221,12 +221,12 @@ namespace SwarmKit.FirstPerson.Services
             Rect source = sprite.textureRect;
             // These scales map the sprite's frame onto full. The whole texture is then placed so
             // that the frame lands exactly on full.
-            float scale = full.width / source.width;
+            float scaleX = full.width / source.width;
             float scaleY = full.height / source.height;
             var area = new Rect(
-                full.x - source.x * scale,
+                full.x - source.x * scaleX,
                 full.y - (texture.height - source.yMax) * scaleY,
-                texture.width * scale,
+                texture.width * scaleX,
                 texture.height * scaleY);
             GUI.color = color;
             Clipped(visible, area, texture);
