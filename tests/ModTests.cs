@@ -6,7 +6,7 @@ using SwarmKit.FirstPerson.Services;
 public class ModTests
 {
     [Fact]
-    public void Job1_settings_come_from_the_file_and_debug_entries_are_forced()
+    public void Settings_come_from_the_file_and_debug_entries_are_forced()
     {
         using var run = new Run("Enabled = true\nView = \"Normalized\"\nFieldOfView = 95.5\nLockCursor = false\n"
             + "HidePlayerModel = false\nRelocateHud = false\nHudScale = 2.0\nLogRunEvents = true\n");
@@ -24,7 +24,7 @@ public class ModTests
     }
 
     [Fact]
-    public void Job2_texts_are_published_once_in_French_and_English_into_the_first_source()
+    public void Texts_are_published_once_in_French_and_English_into_the_first_source()
     {
         using var run = new Run();
         var source = run.Scene.Source;
@@ -51,7 +51,7 @@ public class ModTests
     }
 
     [Fact]
-    public void Job3_the_probe_reports_the_four_patches_once()
+    public void The_probe_reports_the_four_patches_once()
     {
         using var run = new Run();
         run.Host.Mod.OnSceneWasLoaded(2, "Lobby");
@@ -62,7 +62,7 @@ public class ModTests
     }
 
     [Fact]
-    public void Job4_the_toggle_key_flips_the_request_and_never_writes_Enabled()
+    public void The_toggle_key_flips_the_request_and_never_writes_Enabled()
     {
         using (var run = new Run("ToggleKey = \"f7\"\n"))
         {
@@ -84,7 +84,7 @@ public class ModTests
     }
 
     [Fact]
-    public void Job13_the_waiting_reason_is_logged_every_5_s_a_limited_number_of_times()
+    public void The_waiting_reason_is_logged_every_5_s_a_limited_number_of_times()
     {
         using var run = new Run("Enabled = true\nActivationDelay = 100\n");
         const string line = "Vue subjective en attente : attente du délai d'activation, encore";
@@ -100,7 +100,7 @@ public class ModTests
     }
 
     [Fact]
-    public void Job14_run_diagnostics_log_a_hit_a_death_and_the_end_of_the_run()
+    public void Run_diagnostics_log_a_hit_a_death_and_the_end_of_the_run()
     {
         using var run = new Run();
         using var diagnostics = new RunDiagnostics(new MelonLogger.Instance("Diagnostic"));

@@ -4,7 +4,7 @@ using Il2CppMultiplayer.Scripts.Instances;
 public class PatchTests
 {
     [Fact]
-    public void Job9_the_aim_follows_the_look_for_the_local_player_only()
+    public void The_aim_follows_the_look_for_the_local_player_only()
     {
         using var run = new Run();
         run.Host.Aim = new Vector2(1f, 0f);
@@ -23,7 +23,7 @@ public class PatchTests
     }
 
     [Fact]
-    public void Job10_movement_is_turned_to_the_heading_when_camera_relative()
+    public void Movement_is_turned_to_the_heading_when_camera_relative()
     {
         using (var run = new Run())
         {
@@ -46,7 +46,7 @@ public class PatchTests
     }
 
     [Fact]
-    public void Job11_the_bars_move_to_the_top_left_while_first_person_is_active()
+    public void The_bars_move_to_the_top_left_while_first_person_is_active()
     {
         using var run = new Run();
         run.Scene.Player.CurrentHealth = 42f;
@@ -67,7 +67,7 @@ public class PatchTests
     }
 
     [Fact]
-    public void Job12_a_marker_shows_where_the_player_stands_when_it_is_in_front()
+    public void A_marker_shows_where_the_player_stands_when_it_is_in_front()
     {
         using var run = new Run();
         run.Seconds(3.1f);

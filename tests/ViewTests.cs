@@ -3,7 +3,7 @@ using Il2CppContent.Scripts.Zenject.Services.InputManager.Scripts;
 public class ViewTests
 {
     [Fact]
-    public void Job5_after_the_delay_the_camera_stands_at_the_eye_and_the_model_is_hidden()
+    public void After_the_delay_the_camera_stands_at_the_eye_and_the_model_is_hidden()
     {
         using (var run = new Run("Enabled = true\nSmoothTransition = false\nEyeOffset = 0.2\n"
             + "ForwardOffset = 0.5\nFieldOfView = 200\n"))
@@ -38,7 +38,7 @@ public class ViewTests
     }
 
     [Fact]
-    public void Job6_death_a_revive_a_toggle_and_a_scene_change_give_the_view_back()
+    public void Death_a_revive_a_toggle_and_a_scene_change_give_the_view_back()
     {
         using var run = new Run("Enabled = true\nSmoothTransition = false\nReviveDelay = 4\n");
         run.Seconds(3.1f);
@@ -70,7 +70,7 @@ public class ViewTests
     }
 
     [Fact]
-    public void Job6_the_watchdog_gives_the_view_back_when_the_camera_patch_stops()
+    public void The_watchdog_gives_the_view_back_when_the_camera_patch_stops()
     {
         using var run = new Run();
         run.Seconds(3.1f);
@@ -105,7 +105,7 @@ public class ViewTests
     }
 
     [Fact]
-    public void Job7_the_mouse_turns_the_view_and_the_cursor_follows_the_pause()
+    public void The_mouse_turns_the_view_and_the_cursor_follows_the_pause()
     {
         using (var run = new Run("Enabled = true\nSmoothTransition = false\nMouseSensitivity = 2\n"))
         {
@@ -136,7 +136,7 @@ public class ViewTests
     }
 
     [Fact]
-    public void Job8_the_right_stick_turns_the_view_for_a_controller_only()
+    public void The_right_stick_turns_the_view_for_a_controller_only()
     {
         using var run = new Run("Enabled = true\nSmoothTransition = false\nStickSpeed = 60\n");
         run.Seconds(3.1f);
